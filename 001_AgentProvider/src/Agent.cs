@@ -7,7 +7,6 @@
  * process output and errors, and agent completion with a CompletionReason.
  */
 using System;
-using Cyleno.SSH;
 
 using CommonTools;
 

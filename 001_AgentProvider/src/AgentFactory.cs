@@ -4,7 +4,6 @@
  * also takes a client protocol through Init. IWinRcmdFactory separately starts a WinRcmdProtocol
  * for a named service.
  */
-using Cyleno.SSH;
 
 namespace AgentProvider
 {

@@ -9,7 +9,6 @@ using AgentProvider;
 using System.Windows.Forms;
 using CommonTools;
 using System.IO;
-using CylenoFramework;
 
 namespace SyraVo
 {

@@ -28,12 +28,12 @@ namespace SyraVo
         #region IOperation Members
         public void Do()
         {
-            // The target is the parent path plus a backslash and the new name; MoveTo throws an
-            // IOException if that path already exists.
+            // The target is the new name in the parent folder; MoveTo throws an IOException if
+            // that path already exists.
             if (_item is DirectoryInfo)
-                (_item as DirectoryInfo).MoveTo(Path.GetDirectoryName(_item.FullName) + "\\" + _newName);
+                (_item as DirectoryInfo).MoveTo(Path.Combine(Path.GetDirectoryName(_item.FullName), _newName));
             else if (_item is FileInfo)
-                (_item as FileInfo).MoveTo(Path.GetDirectoryName(_item.FullName) + "\\" + _newName);
+                (_item as FileInfo).MoveTo(Path.Combine(Path.GetDirectoryName(_item.FullName), _newName));
             else
                 throw new NotImplementedException();
         }

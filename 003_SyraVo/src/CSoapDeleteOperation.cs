@@ -8,7 +8,6 @@ using CylenoSoap;
 using AgentProvider;
 using System.Windows.Forms;
 using CommonTools;
-using CylenoFramework;
 
 namespace SyraVo
 {

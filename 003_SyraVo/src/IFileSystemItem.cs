@@ -3,15 +3,8 @@
  * size, owning host, transfer options, and deleting itself.
  */
 using DBManager;
-using VibooCommon;
-using VibooCommon.Architecture;
-using CylenoRepositoryIO;
-using VBR_Logic;
 using CommonTools;
-using CylenoFramework;
-using Cyleno.Exchange.Common;
-using VibooCommon.ExchangeTools;
-using AgentLibrary;
+using AgentProvider;
 using System.Windows.Forms;
 using System.Runtime.CompilerServices;
 

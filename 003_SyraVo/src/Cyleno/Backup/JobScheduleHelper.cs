@@ -280,7 +280,7 @@ namespace Cyleno.Backup
                 int day = (int)cur.DayOfWeek;
                 // A cell id of 0 marks an hour where a run may start; if cur's own hour qualifies,
                 // cur is returned with its exact minutes.
-                if (0 == schedule.GetIdOfCell(day, hour))
+                if (0 == schedule.GetIdOfCell(hour, (DayOfWeek)day))
                     return cur;
                 
                 // Otherwise falls back to whole hours: first the remaining hours of the same
@@ -288,14 +288,14 @@ namespace Cyleno.Backup
                 // 7; if no cell is 0, the result is MinValue.
                 cur = cur.Date;
                 for (int h = hour; h < 24; h++)
-                    if (0 == schedule.GetIdOfCell(day, h))
+                    if (0 == schedule.GetIdOfCell(h, (DayOfWeek)day))
                         return cur.AddHours((double)h);
 
                 for (int d=1; d<7; d++)
                     for (int h = 0; h < 24; h++)
                     {
                         int day_i = (day + d) % 7;
-                        if (0 == schedule.GetIdOfCell(day_i, h))
+                        if (0 == schedule.GetIdOfCell(h, (DayOfWeek)day_i))
                             return cur.AddDays((double)d).AddHours((double)h);
                     }
             }

@@ -15,7 +15,7 @@ namespace Cyleno.Common.UI
 {
     using Internals;
 
-    internal class QuestionForm : System.Windows.Forms.Form
+    public class QuestionForm : System.Windows.Forms.Form
 	{
 		private System.ComponentModel.IContainer components;
 		private System.Windows.Forms.Button m_btn3;
