@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using CommonTools;
 using DBManager;
-using DBManager.MainDsTableAdapters;
 using CylenoSoap;
 
 namespace SyraVo

@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using CylenoSoap;
 using System.Windows.Forms;
-using Infragistics.Win.UltraWinListView;
 using Cyleno.ESX.IO;
 using DBManager;
 using AgentProvider;

@@ -65,12 +65,11 @@ namespace Cyleno.Backup
         /// </summary>
         /// <param name="job">Job to compute.</param>
         /// <param name="time">Result time.</param>
+        /// <returns>False when the job has no next run (time is then DateTime.MinValue).</returns>
         public static bool TryToComputeNextRun(CDBJob job, out DateTime time)
         {
             time = ComputeNextRun(job);
-            // The flag is true exactly when ComputeNextRun returned DateTime.MinValue, the value
-            // it uses for no next run.
-            return time == DateTime.MinValue;
+            return time != DateTime.MinValue;
         }
         /// <summary>
         /// Computes next start time of job.

@@ -1,0 +1,12 @@
+/*
+ * Severity of a VLog entry.
+ */
+namespace Cyleno.Common
+{
+    public enum Severity
+    {
+        Message,
+        Warning,
+        Error
+    }
+}
