@@ -1,8 +1,8 @@
 /*
  * Stand-in for the backup agent, a program that runs on other machines and can't be had here.
  * The protocols are named for the agent factories; BackupClient works on one host's files,
- * kept in its folder under StubHosts.Root, and reads backup files (.vbk, .vrb), which here are
- * zip archives holding one folder per VM.
+ * kept in its folder under StubHosts.Root, and reads backup files (.vbk, .vrb) on a second host
+ * (or the same), which here are zip archives holding one folder per VM.
  */
 using System;
 using System.Collections.Generic;
@@ -52,15 +52,22 @@ namespace AgentProvider
     public class BackupClient : IDisposable
     {
         private string _hostName;
+        private string _backupHostName;
 
-        public BackupClient(string hostName)
+        public BackupClient(string hostName, string backupHostName)
         {
             _hostName = hostName;
+            _backupHostName = backupHostName;
         }
 
         private string LocalPath(string hostPath)
         {
             return StubHosts.LocalPath(_hostName, hostPath);
+        }
+
+        private ZipArchive OpenBackup(string backupFile)
+        {
+            return ZipFile.OpenRead(StubHosts.LocalPath(_backupHostName, backupFile));
         }
 
         /// <summary>
@@ -86,7 +93,7 @@ namespace AgentProvider
         /// </summary>
         public string Tar2Text(string backupFile, string insideDir, string fileName)
         {
-            using (ZipArchive archive = ZipFile.OpenRead(LocalPath(backupFile)))
+            using (ZipArchive archive = OpenBackup(backupFile))
             using (StreamReader reader = new StreamReader(FindEntry(archive, insideDir, fileName).Open()))
             {
                 return reader.ReadToEnd();
@@ -99,7 +106,7 @@ namespace AgentProvider
         /// </summary>
         public void RestoreLocalFile(string backupFile, string insideDir, string fileName, string targetPath, string mode)
         {
-            using (ZipArchive archive = ZipFile.OpenRead(LocalPath(backupFile)))
+            using (ZipArchive archive = OpenBackup(backupFile))
             {
                 FindEntry(archive, insideDir, fileName).ExtractToFile(LocalPath(targetPath), true);
             }
@@ -124,12 +131,20 @@ namespace AgentProvider
         }
 
         /// <summary>
+        /// The format version of the backup file, a number kept in its entry "version".
+        /// </summary>
+        public int GetVersion(string backupFile)
+        {
+            return int.Parse(Tar2Text(backupFile, "", "version").Trim());
+        }
+
+        /// <summary>
         /// The files inside the backup file.
         /// </summary>
         public List<BackupFileInfo> GetFileDirectory(string backupFile)
         {
             List<BackupFileInfo> result = new List<BackupFileInfo>();
-            using (ZipArchive archive = ZipFile.OpenRead(LocalPath(backupFile)))
+            using (ZipArchive archive = OpenBackup(backupFile))
             {
                 foreach (ZipArchiveEntry entry in archive.Entries)
                 {
@@ -149,10 +164,9 @@ namespace AgentProvider
         public AgentClientProtocol.StatInfo GetStats(string backupFile)
         {
             AgentClientProtocol.StatInfo stats = new AgentClientProtocol.StatInfo();
-            string local = LocalPath(backupFile);
-            stats.FileSize = new FileInfo(local).Length;
+            stats.FileSize = new FileInfo(StubHosts.LocalPath(_backupHostName, backupFile)).Length;
             long compressed = 0;
-            using (ZipArchive archive = ZipFile.OpenRead(local))
+            using (ZipArchive archive = OpenBackup(backupFile))
             {
                 foreach (ZipArchiveEntry entry in archive.Entries)
                 {

@@ -7,6 +7,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.InteropServices;
 using CylenoSSH;
 using Stubs;
 
@@ -42,6 +43,20 @@ namespace CylenoSSH
         public static void Delete(CSshConnection connection, string fullName)
         {
             File.Delete(connection.LocalPath(fullName));
+        }
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int chmod(string path, int mode);
+
+        /// <summary>
+        /// Sets the access mode of a host file, as chmod on the host does.
+        /// </summary>
+        public static void Chmod(CSshConnection connection, string fullName, int mode)
+        {
+            if (chmod(connection.LocalPath(fullName), mode) != 0)
+            {
+                throw new IOException("Cannot change the mode of \"" + fullName + "\", error " + Marshal.GetLastWin32Error());
+            }
         }
     }
 }

@@ -15,9 +15,7 @@ using System.Text.RegularExpressions;
 using DBManager;
 using CommonTools;
 using AgentProvider;
-using XmlFramework;
 using CylenoSoap;
-using ESXFileSystemControls;
 
 namespace SyraVo
 {
