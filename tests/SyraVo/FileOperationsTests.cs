@@ -49,6 +49,12 @@ namespace Tests.SyraVo
             return new CSoapFolderItem(SoapDirectory(host, dir), null);
         }
 
+        static CSoapDatastoreDirectory SoapDirectory(string host, string dir)
+        {
+            CSoapDatastore datastore = new CSoapConnection(host).GetDatastore("ds1", "ha-datacenter");
+            return CSoapDatastoreDirectory.Get(null, datastore, "[ds1] " + dir);
+        }
+
         static View Run(IOperation operation)
         {
             View view = new View();
