@@ -106,7 +106,7 @@ namespace Cyleno.Backup
                         // now 11:10 gives 4,200,000 / 1,800,000 = 2, so the slot is 11:00 and the
                         // job is due if LatestRun is before 11:00.
                         int supposedRepeat = (int)(deltaMs / m_scheduleInterval);
-                        DateTime supposedRun = m_optSchedule.StartDateTime + TimeSpan.FromMilliseconds(supposedRepeat * m_scheduleInterval);
+                        DateTime supposedRun = m_optSchedule.StartDateTime + TimeSpan.FromMilliseconds((double)supposedRepeat * m_scheduleInterval);
                         hasToProcess = m_optSchedule.LatestRun < supposedRun; //was not started in supposed run time
                     }
                 }
