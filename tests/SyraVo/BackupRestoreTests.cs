@@ -14,11 +14,6 @@ using Xunit;
 
 namespace Tests.SyraVo
 {
-    /// <summary>Runs after the other tests, alone: the restore test reads the program's one log.</summary>
-    [CollectionDefinition("BackupRestore", DisableParallelization = true)]
-    public class BackupRestoreCollection { }
-
-    [Collection("BackupRestore")]
     public class BackupRestoreTests
     {
         const string Vbk = "/vmfs/volumes/ds1/backups/Daily.vbk", Vrb = "/vmfs/volumes/ds1/backups/Daily2024-01-02T030405.vrb";

@@ -47,8 +47,8 @@ namespace Tests.SyraVo
             ds.Folder_Host.AddRow("folder_id", sub.id, "host_id", inSub.Id);
             MainDs.BObjectsRow vm = ds.BObjects.AddRow("host_id", esx.Id, "object_id", "vm-12", "object_name", "web",
                 "type", (int)CDBObject.EType.VM, "viobject_type", "VirtualMachine");
-            MainDs.JobsRow jobRow = ds.Jobs.AddRow("name", "nightly", "vss_options", Xml(new CVssOptions { Enabled = true }));
-            ds.ObjectsInJobs.AddRow("job_id", jobRow.id, "object_id", vm.id, "vss_options", Xml(new CVssOptions()));
+            MainDs.JobsRow jobRow = ds.Jobs.AddRow("name", "nightly", "vss_options", CVssOptions.Serialize(new CVssOptions { Enabled = true }));
+            ds.ObjectsInJobs.AddRow("job_id", jobRow.id, "object_id", vm.id, "vss_options", CVssOptions.Serialize(new CVssOptions()));
             ds.ObjectsInJobs.AddRow("job_id", jobRow.id, "folder_id", folder.id);
             db.Save();
 
