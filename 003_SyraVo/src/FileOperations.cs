@@ -121,6 +121,10 @@ namespace SyraVo
 			_itemOperation.ProgressEvent += OnItemProgress;
 			try
 			{
+				string target = _targetFolder.FullPath.Replace('\\', '/') + "/";
+				foreach (IFileSystemItem item in _sourceItems)
+					if (item is IFolderItem && target.StartsWith(item.FullPath.Replace('\\', '/').TrimEnd('/') + "/", StringComparison.Ordinal))
+						throw new CommonException("Cannot copy \"{0}\" into itself", item.DisplayPath);
 				foreach (IFileSystemItem item in _sourceItems)
 					_totalSize += item.GetSize();
 				_itemOperation.Before(_sourceItems, _targetFolder);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using CommonTools;
 using Cyleno.ESX.IO;
 using CylenoSoap;
 using CylenoSSH;
@@ -130,6 +131,11 @@ namespace Tests.SyraVo
             Assert.False(cancelled.Completed);
             Assert.Equal(new TerminatedByUserException().Message, cancelled.Error);
             Assert.Empty(Directory.GetFiles(other, "*", SearchOption.AllDirectories));
+
+            string inner;
+            IFolderItem below = Folder("local", host, "src/vm/inner", out inner);
+            Assert.Throws<CommonException>(() => FileOperations.CreateCopyOperation(sources, below).Do());
+            Assert.Empty(Directory.GetFileSystemEntries(inner));
         }
 
         [Fact]
