@@ -73,11 +73,12 @@ namespace Cyleno.ESX.IO
         }
 
         /// <summary>
-        /// Unlike WinFile.FullName, this ends with a backslash, e.g. C:\Temp becomes C:\Temp\.
+        /// Unlike WinFile.FullName, this ends with a backslash, e.g. C:\Temp becomes C:\Temp\; a
+        /// root such as C:\, which already ends with its separator, stays as it is.
         /// </summary>
         public string FullName
         {
-            get { return _directory.FullName + "\\"; }
+            get { return _directory.FullName.EndsWith(Path.DirectorySeparatorChar.ToString()) ? _directory.FullName : _directory.FullName + "\\"; }
         }
 
         public DateTime Changed

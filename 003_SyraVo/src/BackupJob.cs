@@ -983,7 +983,8 @@ namespace SyraVo
 						{
 							// A failure skips only the rest of this VM's chain; points already
 							// added stay, other VMs continue, and the VM keeps its place in the
-							// result count.
+							// result count, which reports that there were errors.
+							result.SetHasError();
 							CommonTools.CCatcher.Write(new CommonTools.CommonException(e, "Skipping import VM \"{0}\"", new object[] {
                                         restorePoint.Name}));
 						}

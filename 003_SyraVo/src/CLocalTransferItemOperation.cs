@@ -1,9 +1,8 @@
 /*
  * Copies one local file into a folder under a given name. The source is opened through Win32
- * CreateFile without system buffering, and the data is moved in 4 MB chunks. ProgressEvent is
- * raised after each chunk, and a listener setting Cancel stops the copy with
- * TerminatedByUserException. Cleanup then deletes whatever target file exists. Before, After and
- * Cancel do nothing.
+ * CreateFile, and the data is moved in 4 MB chunks. ProgressEvent is raised after each chunk,
+ * and a listener setting Cancel stops the copy with TerminatedByUserException. Cleanup then
+ * deletes whatever target file exists. Before, After and Cancel do nothing.
  */
 using System;
 using System.Collections.Generic;
@@ -148,11 +147,12 @@ namespace SyraVo
 
             const EFileAccess desiredAccess = EFileAccess.GenericRead;
             const EFileShare shareMode = EFileShare.Read;
-            // OpenAlways opens the file or creates it when absent. NoBuffering bypasses the system
-            // cache, and unbuffered reads need whole-sector sizes, which the 4 MB buffer is.
+            // OpenAlways opens the file or creates it when absent. The read goes through the system
+            // cache, as unbuffered reads would need a sector-aligned buffer, which a managed array
+            // is not.
             const ECreationDisposition creationDisposition = ECreationDisposition.OpenAlways;
 
-            const EFileAttributes fileAttributes = EFileAttributes.NoBuffering;
+            const EFileAttributes fileAttributes = EFileAttributes.Normal;
 
             SafeFileHandle handle = CreateFile(file, desiredAccess, shareMode, IntPtr.Zero, creationDisposition, fileAttributes, IntPtr.Zero);
 

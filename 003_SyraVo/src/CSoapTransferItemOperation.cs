@@ -131,7 +131,8 @@ namespace SyraVo
                 // E.g. 37.5% of 1000 bytes gives 375 bytes, reported as 37%.
                 long processedSize = (long)(e.Percent / 100.0 * _totalSize);
                 LogFile.AppendToLog(3, "SoapCopy progress: {0}%, {1} of {2}", e.Percent, CHumanReadable.FormatSize(processedSize), CHumanReadable.FormatSize(_totalSize));
-                CopyEventArgs progress = new CopyEventArgs((int)((double)processedSize / _totalSize * 100.0), _totalSize, e.IsCancelable);
+                // An empty file reports the datastore's own percentage.
+                CopyEventArgs progress = new CopyEventArgs(_totalSize == 0 ? e.Percent : (int)((double)processedSize / _totalSize * 100.0), _totalSize, e.IsCancelable);
                 ProgressEvent(progress);
                 // Returning 1 asks the datastore to cancel; 0 lets it go on.
                 return progress.Cancel ? 1 : 0;

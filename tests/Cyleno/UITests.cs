@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Design;
 using System.Globalization;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -134,6 +135,8 @@ namespace Tests.Cyleno
             {
                 Assert.Equal(adPickerUplevelFilter.DSOP_FILTER_USERS, picker.UplevelFilter);
                 Assert.Equal(adPickerDownlevelFilter.DSOP_DOWNLEVEL_FILTER_USERS, picker.DownlevelFilter);
+                picker.Reset();
+                Assert.Equal(adPickerDownlevelFilter.DSOP_DOWNLEVEL_FILTER_USERS, picker.DownlevelFilter);
             }
             string user = null, domain = null;
             Assert.False(ADPicker.GetCredentialsFromUPN(new object[] { "admin" }, ref user, ref domain));
@@ -181,9 +184,22 @@ namespace Tests.Cyleno
             protected override void CloseObject(object obj) { }
         }
 
+        private class WrappedUnregistered : WrappedComObject
+        {
+            public static WrappedUnregistered Last;
+            // Type.GetTypeFromProgID gives null for an unregistered ProgID.
+            public WrappedUnregistered() : base((Type)null) { }
+            protected override object CreateObject(Type type) { Last = this; return base.CreateObject(type); }
+        }
+
         [Fact]
         public void WrappedObjectInvokesLateBoundAndUnwrapsArguments()
         {
+            // A wrapper whose object cannot be created is finalized without an exception.
+            Assert.ThrowsAny<Exception>(() => new WrappedUnregistered());
+            GC.SuppressFinalize(WrappedUnregistered.Last);
+            typeof(WrappedComObject).GetMethod("Finalize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(WrappedUnregistered.Last, null);
+
             using (WrappedBuilder inner = new WrappedBuilder())
             using (WrappedBuilder outer = new WrappedBuilder())
             {

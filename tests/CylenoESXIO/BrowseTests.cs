@@ -49,6 +49,9 @@ namespace Tests.CylenoESXIO
                 WinDirectory dir = new WinDirectory(new DirectoryInfo(local));
                 Assert.Null(dir.Connection);
                 Browse(dir, local, "My Computer");
+                // A root already ends with its separator and keeps just that one.
+                string root = Path.GetPathRoot(local);
+                Assert.Equal(root, new WinDirectory(new DirectoryInfo(root)).FullName);
             }
             finally
             {

@@ -48,14 +48,14 @@ namespace CommonTools
             string num = number.ToString();
             StringBuilder result = new StringBuilder();
             // Walks the digits from the right, counting placed characters in k, and inserts the
-            // separator after every third one unless that character is the first: 1234567 gives
-            // "1,234,567" and 123456 gives "123,456".
+            // separator after every third one unless that character is the first or follows the
+            // minus sign: 1234567 gives "1,234,567", 123456 gives "123,456" and -123 gives "-123".
             int i = (int)num.Length-1;
             int k = 1;
             while (i != -1)
             {
                 result.Insert(0, num[i]);
-                if (k % 3 == 0 && i != 0)
+                if (k % 3 == 0 && i != 0 && num[i - 1] != '-')
                 {
                     result.Insert(0, separator);
                 }

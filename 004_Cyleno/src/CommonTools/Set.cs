@@ -43,7 +43,10 @@ namespace CommonTools
 
             void IEnumerator.Reset()
             {
-                m_enumerator.Dispose();
+                // The struct is reset through a boxed copy, which is then stored back.
+                IEnumerator enumerator = m_enumerator;
+                enumerator.Reset();
+                m_enumerator = (Dictionary<T, T>.Enumerator)enumerator;
             }
 
             #endregion

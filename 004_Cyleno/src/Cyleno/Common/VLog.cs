@@ -25,7 +25,7 @@ namespace Cyleno.Common
         /// <summary>
         /// Shares the inner log's storage and options and serializes each LogIt call behind its own
         /// lock. The lock belongs to the wrapper instance, so two wrappers around the same log do
-        /// not exclude each other.
+        /// not exclude each other. The inner log's logging errors are raised on the wrapper too.
         /// </summary>
         private class SynchronizedVLog : VLog
         {
@@ -36,6 +36,7 @@ namespace Cyleno.Common
                 :base(log.Storage, log.Options)
             {
                 m_innerLog = log;
+                log.LoggingErrorOccured += delegate(object sender, LoggingErrorEventArgs args) { OnLoggingErrorOccured(args); };
             }
 
             protected override void LogIt(LogLevels level, Severity sev, string text, string desc)
@@ -442,10 +443,10 @@ namespace Cyleno.Common
             LoggingErrorEventArgs args = new LoggingErrorEventArgs(text);
             OnLoggingErrorOccured(args);
 
-            // Example: with LoggingInternalErrorsMaxCount 3, the fourth failure (4 - 1 = 3) is
-            // still written and the fifth is not. Entries use source CylenoLog, event id 1 and
+            // Example: with LoggingInternalErrorsMaxCount 3, the third failure is still written and
+            // the fourth is not. Entries use source CylenoLog, event id 1 and
             // type Error.
-            if (!args.Handled && Options.LoggingInternalErrors && Options.LoggingInternalErrorsMaxCount >= m_internalErrorsOccured - 1)
+            if (!args.Handled && Options.LoggingInternalErrors && Options.LoggingInternalErrorsMaxCount >= m_internalErrorsOccured)
                 EventLog.WriteEvent("CylenoLog", new EventInstance(1, 0, EventLogEntryType.Error), args.Text);
         }
         #endregion

@@ -71,10 +71,11 @@ namespace Cyleno.Common.Interop
         {
             // The provider is disposed before the object is closed, so every connection point is
             // unadvised while the native object is still alive; the flag turns later calls into
-            // no-ops.
+            // no-ops. A constructor that threw leaves no provider, and nothing to close.
             if (!disposed)
             {
-                m_eventProvider.Dispose();
+                if (m_eventProvider != null)
+                    m_eventProvider.Dispose();
                 m_eventProvider = null;
             
                 _CloseObject();
@@ -619,17 +620,21 @@ namespace Cyleno.Common.Interop
                 }
 
                 object key;
-                if (m_handlerKeys.TryGetValue(eventName, out key))
+                Delegate handler = null;
+                // The owner's lock keeps an attach or detach on another thread out while the
+                // handler is read; the handler itself runs outside it.
+                lock (m_owner.m_syncLocker)
                 {
-                    // After the last handler of a name is removed the key remains, but the list
-                    // returns null, so nothing is invoked. DynamicInvoke throws if args do not
-                    // match the handler's parameters and wraps handler exceptions in
-                    // TargetInvocationException.
-                    Delegate handler = m_handlers[key];
-                    if (handler != null)
-                    {
-                        handler.DynamicInvoke(args);
-                    }
+                    if (m_handlerKeys.TryGetValue(eventName, out key))
+                        handler = m_handlers[key];
+                }
+                // After the last handler of a name is removed the key remains, but the list
+                // returns null, so nothing is invoked. DynamicInvoke throws if args do not
+                // match the handler's parameters and wraps handler exceptions in
+                // TargetInvocationException.
+                if (handler != null)
+                {
+                    handler.DynamicInvoke(args);
                 }
             }
 

@@ -88,7 +88,8 @@ namespace Cyleno.Common.UI
 				m_Scope.FilterFlags.Uplevel.flNativeModeOnly = (int) adPickerUplevelFilter.DSOP_FILTER_USERS;
 
 				// Stores the address of the m_Scope field as the options' single scope entry,
-				// which matches cDsScopeInfos = 1.
+				// which matches cDsScopeInfos = 1; RunDialog stores it again while the field is
+				// pinned, as the object may have moved since.
 				fixed(dsopScopeInitInfo *ptr = &m_Scope)
 					m_Options.aDsScopeInfos = ptr;
 
@@ -143,7 +144,7 @@ namespace Cyleno.Common.UI
 		{
 			m_Scope.flType = 3;
 			m_Scope.flScope = (int) adPickerScopeFormat.DSOP_SCOPE_FLAG_STARTING_SCOPE;
-			m_Scope.FilterFlags.flDownlevel = 1;
+			m_Scope.FilterFlags.flDownlevel = unchecked((int) 0x80000001);
 			m_Scope.FilterFlags.Uplevel.flBothModes = (int) adPickerUplevelFilter.DSOP_FILTER_USERS;
 			m_Scope.FilterFlags.Uplevel.flMixedModeOnly = (int) adPickerUplevelFilter.DSOP_FILTER_USERS;
 			m_Scope.FilterFlags.Uplevel.flNativeModeOnly = (int) adPickerUplevelFilter.DSOP_FILTER_USERS;
@@ -151,9 +152,10 @@ namespace Cyleno.Common.UI
 			m_MustInit = true;
 		}
 		/// <summary>
-		/// Shows the picker for hwndOwner and always returns true. COM failures while creating or
-		/// showing the picker are rethrown as ApplicationException, with a resource-formatted
-		/// message and the original exception as the inner one.
+		/// Shows the picker for hwndOwner and returns false when the user cancels it, as no data
+		/// object comes back then. COM failures while creating or showing the picker are rethrown
+		/// as ApplicationException, with a resource-formatted message and the original exception
+		/// as the inner one.
 		/// </summary>
 		protected override bool RunDialog( IntPtr hwndOwner )
 		{
@@ -179,7 +181,14 @@ namespace Cyleno.Common.UI
 			// not wrapped.
 			if ( m_MustInit )
 			{
-				m_Picker.Initialize( ref m_Options );
+				unsafe
+				{
+					fixed(dsopScopeInitInfo *ptr = &m_Scope)
+					{
+						m_Options.aDsScopeInfos = ptr;
+						m_Picker.Initialize( ref m_Options );
+					}
+				}
 				m_MustInit = false;
 			}
 			try
@@ -192,7 +201,7 @@ namespace Cyleno.Common.UI
 					String.Format( ResourcesController.GetMessageString( "Err_COMError" ), "ADPicker", ex.Message ), ex );
 			}
 
-			return true;
+			return m_nativeValue != null;
 		}
 		/// <summary>
 		/// The first 32-bit value of the locked block is the item count. Each item occupies 24

@@ -30,11 +30,12 @@ namespace Cyleno.Common.UI.Internals
 		public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value) 
 		{
 			IWindowsFormsEditorService service = (IWindowsFormsEditorService)provider.GetService(typeof(IWindowsFormsEditorService));
-			FlagsEditorControl control = new FlagsEditorControl(value);
+			using (FlagsEditorControl control = new FlagsEditorControl(value))
+			{
+				service.DropDownControl(control);
 
-			service.DropDownControl(control);
-
-			return Enum.Parse(value.GetType(), control.Flags);
+				return Enum.Parse(value.GetType(), control.Flags);
+			}
 		}
 
 		public override UITypeEditorEditStyle GetEditStyle(ITypeDescriptorContext context) 

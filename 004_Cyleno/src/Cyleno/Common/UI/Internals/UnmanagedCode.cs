@@ -49,7 +49,7 @@ namespace Cyleno.Common.UI.Internals
         [DllImport("kernel32.dll")]
         public static extern int GlobalUnlock(IntPtr hMem);
 
-        [DllImport("ole32.dll", PreserveSig = false)]
+        [DllImport("ole32.dll")]
         public static extern void ReleaseStgMedium(ref stgMedium medium);
 
         [DllImport("ActiveDS.dll", PreserveSig = false, CharSet = CharSet.Unicode)]
