@@ -444,8 +444,7 @@ namespace Cyleno.Common
             OnLoggingErrorOccured(args);
 
             // Example: with LoggingInternalErrorsMaxCount 3, the third failure is still written and
-            // the fourth is not. Entries use source CylenoLog, event id 1 and
-            // type Error.
+            // the fourth is not. Entries use source CylenoLog, event id 1 and type Error.
             if (!args.Handled && Options.LoggingInternalErrors && Options.LoggingInternalErrorsMaxCount >= m_internalErrorsOccured)
                 EventLog.WriteEvent("CylenoLog", new EventInstance(1, 0, EventLogEntryType.Error), args.Text);
         }
