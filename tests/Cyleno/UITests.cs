@@ -29,12 +29,12 @@ namespace Tests.Cyleno
                 SchedulerCtrl scheduler = (SchedulerCtrl)ctrl;
                 Control days = ctrl.Controls["m_pnlLeft"], hours = ctrl.Controls["m_pnlTop"];
                 SchedulerTable table = (SchedulerTable)ctrl.Controls["m_pnlTable"];
-                for (int n = 0; n < 7; n++)
+                for (int n = 0; n < SchedulerCtrl.CellCountByVert; n++)
                 {
                     Assert.Equal(n * SchedulerCtrl.CellHeight, days.Controls["m_btnLeft" + n].Top);
                     Assert.Equal(((DayOfWeek)n).ToString(), days.Controls["m_btnLeft" + n].Text);
                 }
-                for (int n = 0; n < 24; n++)
+                for (int n = 0; n < SchedulerCtrl.CellCountByHor; n++)
                 {
                     Assert.Equal(n * SchedulerCtrl.CellWidth, hours.Controls["m_btnTop" + n].Left);
                 }

@@ -69,7 +69,7 @@ namespace Cyleno.Common.UI
 			{
 				m_Scope = new dsopScopeInitInfo();
 				m_Scope.cbSize = Marshal.SizeOf(m_Scope);
-				m_Scope.pwzADZPath = null;
+				m_Scope.pwzADsPath = null;
 				m_Scope.pwzDcName = null;
 				m_Scope.hr = null;
 				// When the user's domain name equals the machine name, as it does for a local
@@ -111,7 +111,7 @@ namespace Cyleno.Common.UI
 			{
 				m_Scope = new dsopScopeInitInfo();
 				m_Scope.cbSize = Marshal.SizeOf(m_Scope);
-				m_Scope.pwzADZPath = null;
+				m_Scope.pwzADsPath = null;
 				m_Scope.pwzDcName = null;
 				m_Scope.hr = null;
 				if (Environment.UserDomainName == Environment.MachineName)
@@ -142,7 +142,7 @@ namespace Cyleno.Common.UI
 		/// </summary>
 		public override void Reset()
 		{
-			m_Scope.flType = 3;
+			m_Scope.flType = (int) (adPickerScopeType.DSOP_SCOPE_TYPE_TARGET_COMPUTER | adPickerScopeType.DSOP_SCOPE_TYPE_UPLEVEL_JOINED_DOMAIN);
 			m_Scope.flScope = (int) adPickerScopeFormat.DSOP_SCOPE_FLAG_STARTING_SCOPE;
 			m_Scope.FilterFlags.flDownlevel = unchecked((int) 0x80000001);
 			m_Scope.FilterFlags.Uplevel.flBothModes = (int) adPickerUplevelFilter.DSOP_FILTER_USERS;
@@ -168,7 +168,7 @@ namespace Cyleno.Common.UI
 					Guid clsid = CLSID;
 					Guid iid = IID;
 
-					m_Picker = (IDSObjectPicker) UnmanagedCode.CoCreateInstance( ref clsid, null, 5, ref iid );
+					m_Picker = (IDSObjectPicker) UnmanagedCode.CoCreateInstance( ref clsid, null, UnmanagedCode.InprocServer | UnmanagedCode.LocalServer, ref iid );
 				}
 				catch ( COMException ex )
 				{
@@ -193,7 +193,7 @@ namespace Cyleno.Common.UI
 			}
 			try
 			{
-				m_Picker.InvodeDialog( hwndOwner, ref m_nativeValue );
+				m_Picker.InvokeDialog( hwndOwner, ref m_nativeValue );
 			}
 			catch(COMException ex)
 			{
@@ -216,20 +216,20 @@ namespace Cyleno.Common.UI
 			{
 				try
 				{
-					formatetc format1 = new formatetc();
+					formatetc formatEtc = new formatetc();
 					stgMedium stgmedium = new stgMedium();
 
 					stgmedium.hGlobal = IntPtr.Zero;
-					stgmedium.tymed = 1;
+					stgmedium.tymed = UnmanagedCode.TYMED_HGLOBAL;
 					stgmedium.pUnk = IntPtr.Zero;
 
-					format1.cfFormat = m_Clipboard;
-					format1.ptd = IntPtr.Zero;
-					format1.lindex = -1;
-					format1.dwAspect = 1;
-					format1.tymed = 1;
+					formatEtc.cfFormat = m_Clipboard;
+					formatEtc.ptd = IntPtr.Zero;
+					formatEtc.lindex = -1;
+					formatEtc.dwAspect = UnmanagedCode.DVASPECT_CONTENT;
+					formatEtc.tymed = UnmanagedCode.TYMED_HGLOBAL;
 
-					m_nativeValue.GetData( ref format1, ref stgmedium );
+					m_nativeValue.GetData( ref formatEtc, ref stgmedium );
 					IntPtr pMem = UnmanagedCode.GlobalLock(stgmedium.hGlobal);
 					if ( pMem != IntPtr.Zero )
 					{
@@ -257,9 +257,9 @@ namespace Cyleno.Common.UI
 									result[i] = Marshal.PtrToStringUni( Marshal.ReadIntPtr( pMem, 3*sizeof(int)+i*24 ) );
 									try
 									{
-										Guid IID = UnmanagedCode.IID_IADs;
+										Guid iid = UnmanagedCode.IID_IADs;
 										object oValue;
-										UnmanagedCode.ADsOpenObject( (string) result[i], null, null, 1, ref IID, out oValue );
+										UnmanagedCode.ADsOpenObject( (string) result[i], null, null, UnmanagedCode.ADS_AUTHENTICATION_SECURE, ref iid, out oValue );
 										result[i] = oValue;
 									}
 									catch{}

@@ -203,15 +203,15 @@ namespace Cyleno.Common.UI
 					}
 				}
 
-				SizeF size1 = TextSizeHelper.GetTextSize(max, m_lblText);
-                Size size2 = new Size((int)size1.Width + 15, (int)(size1.Height * arrLines.Length));
-				int dx = size2.Width - m_lblText.Width;
+				SizeF textSize = TextSizeHelper.GetTextSize(max, m_lblText);
+                Size labelSize = new Size((int)textSize.Width + 15, (int)(textSize.Height * arrLines.Length));
+				int dx = labelSize.Width - m_lblText.Width;
 				// The form only ever widens here, while the height is adjusted both up and down.
 				if (dx > 0)
 				{
 					this.Width += dx;
 				}
-				int dy = size2.Height - m_lblText.Height;
+				int dy = labelSize.Height - m_lblText.Height;
 				Height += dy;
 			}
 		}

@@ -33,7 +33,7 @@ namespace Cyleno.Common.UI.Internals
 		public int flScope;
 		public dsopFilterFlags FilterFlags;
 		public char* pwzDcName;
-		public char* pwzADZPath;
+		public char* pwzADsPath;
 		public int* hr;
 	}
 
@@ -76,7 +76,7 @@ namespace Cyleno.Common.UI.Internals
 	internal interface IDSObjectPicker
 	{
 		void Initialize(ref dsopInitInfo pInitInfo);
-		void InvodeDialog(IntPtr hwndParent, ref IDataObject ppdoSelections);
+		void InvokeDialog(IntPtr hwndParent, ref IDataObject ppdoSelections);
 	}
 
 	/// <summary>

@@ -54,14 +54,14 @@ namespace Cyleno.Common.UI.Controls.Scheduler
             Render render = new Render();
             //Draw table
             SchedulerCtrl control = SchedulerControl;
-            for (int y = 0; y < 7; y++)
+            for (int y = 0; y < SchedulerCtrl.CellCountByVert; y++)
             {
-                for (int x = 0; x < 24; x++)
+                for (int x = 0; x < SchedulerCtrl.CellCountByHor; x++)
                 {
                     // With a Site, as in the designer, cells are drawn white without asking the
                     // control.
                     CellType cell = Site == null ? control.InternalGetTypeOfCell(x, y) : null;
-                    render.DrawCell(e.Graphics, x * 10, y * 26, cell == null ? Color.White : cell.BackColor );
+                    render.DrawCell(e.Graphics, x * SchedulerCtrl.CellWidth, y * SchedulerCtrl.CellHeight, cell == null ? Color.White : cell.BackColor );
                 }
             }
             //Draw selection
@@ -69,7 +69,7 @@ namespace Cyleno.Common.UI.Controls.Scheduler
             {
                 // Cells are converted to pixels: selection (2,1,3,2) is drawn at (20,26) with size
                 // 30×52.
-                Rectangle rect = new Rectangle(m_curSelection.Left * 10, m_curSelection.Top * 26, m_curSelection.Width * 10, m_curSelection.Height * 26);
+                Rectangle rect = new Rectangle(m_curSelection.Left * SchedulerCtrl.CellWidth, m_curSelection.Top * SchedulerCtrl.CellHeight, m_curSelection.Width * SchedulerCtrl.CellWidth, m_curSelection.Height * SchedulerCtrl.CellHeight);
                 render.DrawSelection(e.Graphics, rect, m_selectionPen);
             }
 
@@ -87,8 +87,8 @@ namespace Cyleno.Common.UI.Controls.Scheduler
             pt.X = pt.X < 0 ? 0 : pt.X;
             pt.Y = pt.Y < 0 ? 0 : pt.Y;
             
-            pt.X = pt.X >= 24 ? 23 : pt.X;
-            pt.Y = pt.Y >= 7 ? 6 : pt.Y;
+            pt.X = pt.X >= SchedulerCtrl.CellCountByHor ? SchedulerCtrl.CellCountByHor - 1 : pt.X;
+            pt.Y = pt.Y >= SchedulerCtrl.CellCountByVert ? SchedulerCtrl.CellCountByVert - 1 : pt.Y;
 
             return pt;
         }
@@ -100,7 +100,7 @@ namespace Cyleno.Common.UI.Controls.Scheduler
             {
                 // Integer division maps pixels to cells: a press at (57,60) starts the selection
                 // at cell (5,2).
-                m_ptStartSelection = ConvertToSafeBoundsPoint(new Point(e.X / 10, e.Y / 26));
+                m_ptStartSelection = ConvertToSafeBoundsPoint(new Point(e.X / SchedulerCtrl.CellWidth, e.Y / SchedulerCtrl.CellHeight));
                 SelectRectangle(new Rectangle(m_ptStartSelection, new Size(1,1)));
             }
         }
@@ -110,7 +110,7 @@ namespace Cyleno.Common.UI.Controls.Scheduler
             base.OnMouseMove(e);
             if (e.Button == MouseButtons.Left)
             {
-                Point current = ConvertToSafeBoundsPoint(new Point(e.X / 10, e.Y / 26));
+                Point current = ConvertToSafeBoundsPoint(new Point(e.X / SchedulerCtrl.CellWidth, e.Y / SchedulerCtrl.CellHeight));
 
                 // The rectangle spans both corners inclusively: start (3,1) and current (1,4) give
                 // left 1, top 1, width 3 and height 4.
