@@ -50,7 +50,7 @@ namespace CommonTools
             // Walks the digits from the right, counting placed characters in k, and inserts the
             // separator after every third one unless that character is the first or follows the
             // minus sign: 1234567 gives "1,234,567", 123456 gives "123,456" and -123 gives "-123".
-            int i = (int)num.Length-1;
+            int i = num.Length-1;
             int k = 1;
             while (i != -1)
             {

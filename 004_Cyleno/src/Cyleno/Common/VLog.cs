@@ -290,7 +290,7 @@ namespace Cyleno.Common
         /// Example: with LogsMaxSize 1000 and a 200-character declaration, rotation starts once the
         /// storage length exceeds 1202.
         /// </summary>
-        bool IsSchiftNeeded()
+        bool IsShiftNeeded()
         {
             return m_storage.Length > Options.LogsMaxSize + m_decl.Length + 2;
         }
@@ -312,7 +312,7 @@ namespace Cyleno.Common
                     // Prefix shared by every line of the entry: time in brackets, thread id in
                     // angle brackets, severity left-aligned in seven characters (the width of
                     // 'Warning'), then the level indentation.
-                    string timeString = string.Format("[{1}] <{2}> {3,-7}{4}",
+                    string linePrefix = string.Format("[{1}] <{2}> {3,-7}{4}",
                         Environment.NewLine, DateTime.Now.ToString(m_timeFormat), Thread.CurrentThread.ManagedThreadId,
                         SeverityToString(sev), m_offsets[(int)level]);
 
@@ -323,7 +323,7 @@ namespace Cyleno.Common
                     //Try to optimize string allocations
                     if (lines.Length == 1)
                     {
-                        m_storage.AppendLine(timeString + lines[0]);
+                        m_storage.AppendLine(linePrefix + lines[0]);
                     }
                     else
                     {
@@ -332,7 +332,7 @@ namespace Cyleno.Common
                         StringBuilder sb = new StringBuilder();
                         foreach (string line in lines)
                         {
-                            sb.Append(timeString);
+                            sb.Append(linePrefix);
                             sb.AppendLine(line);
                         }
 
@@ -341,7 +341,7 @@ namespace Cyleno.Common
 
                     // After the size check trips, a continuation marker is appended and Shift
                     // receives LogsMaxCount. A resume marker and the stored declaration follow.
-                    if (IsSchiftNeeded())
+                    if (IsShiftNeeded())
                     {
                         m_storage.AppendFormat("{0}{1}{0}", Environment.NewLine, "To be continue...");
 
@@ -402,8 +402,7 @@ namespace Cyleno.Common
                 Environment.NewLine, module.Location, FileVersionInfo.GetVersionInfo(module.Location).FileVersion, module.GetName().Version.ToString());
             sb.AppendFormat("Current culture: {1} (UI: {2}){0}", Environment.NewLine, CultureInfo.CurrentCulture, CultureInfo.CurrentUICulture);
 
-            NetworkInterface[] nis = NetworkInterface.GetAllNetworkInterfaces();
-            foreach (NetworkInterface ni in nis)
+            foreach (NetworkInterface ni in NetworkInterface.GetAllNetworkInterfaces())
             {
                 sb.AppendFormat("Network Interface, Name: {1}, Description: {2}, Interface Type: {3}, Operational Status: {4};{0}",
                     Environment.NewLine, ni.Name, ni.Description, ni.NetworkInterfaceType.ToString(), ni.OperationalStatus.ToString());

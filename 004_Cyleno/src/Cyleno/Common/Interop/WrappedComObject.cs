@@ -114,48 +114,44 @@ namespace Cyleno.Common.Interop
             // by-ref parameters, InvokeMember writes output values back into that same array, so
             // callers read results from args after the call.
             args = UnwrapArray(args);
-            object result = m_type.InvokeMember(name,
-                                                BindingFlags.InvokeMethod,
-                                                null,
-                                                m_obj,
-                                                args,
-                                                modifiers,
-                                                null,
-                                                null
-                                                );
-            return result;
+            return m_type.InvokeMember(name,
+                                       BindingFlags.InvokeMethod,
+                                       null,
+                                       m_obj,
+                                       args,
+                                       modifiers,
+                                       null,
+                                       null
+                                       );
         }
 
         protected object InvokeMethod(string name, object[] args)
         {
             args = UnwrapArray(args);
-            object result = m_type.InvokeMember(name,
-                                                BindingFlags.InvokeMethod,
-                                                null,
-                                                m_obj,
-                                                args
-                                                );
-            return result;
+            return m_type.InvokeMember(name,
+                                       BindingFlags.InvokeMethod,
+                                       null,
+                                       m_obj,
+                                       args
+                                       );
         }
 
         protected object InvokeMethod(string name)
         {
-            object result = m_type.InvokeMember(name, 
-                                                BindingFlags.InvokeMethod, 
-                                                null, 
-                                                m_obj, 
-                                                null);
-            return result;
+            return m_type.InvokeMember(name, 
+                                       BindingFlags.InvokeMethod, 
+                                       null, 
+                                       m_obj, 
+                                       null);
         }
         
         protected object GetProperty(string name)
         {
-            object result = m_type.InvokeMember(name, 
-                                                BindingFlags.GetProperty, 
-                                                null, 
-                                                m_obj, 
-                                                null);
-            return result;
+            return m_type.InvokeMember(name, 
+                                       BindingFlags.GetProperty, 
+                                       null, 
+                                       m_obj, 
+                                       null);
         }
 
         protected object GetProperty(string name, object[] args)
@@ -163,12 +159,11 @@ namespace Cyleno.Common.Interop
             // The args are passed as index values, which lets derived classes read indexed
             // properties.
             args = UnwrapArray(args);
-            object result = m_type.InvokeMember(name,
-                                                BindingFlags.GetProperty,
-                                                null,
-                                                m_obj,
-                                                args);
-            return result;
+            return m_type.InvokeMember(name,
+                                       BindingFlags.GetProperty,
+                                       null,
+                                       m_obj,
+                                       args);
         }
 
         protected void SetProperty(string name, object value)
@@ -266,10 +261,10 @@ namespace Cyleno.Common.Interop
 
         private object Unwrap( object obj )
         {
-            WrappedComObject woj = obj as WrappedComObject;
-            if (woj != null)
+            WrappedComObject wrapper = obj as WrappedComObject;
+            if (wrapper != null)
             {
-                return woj.NativeObject;
+                return wrapper.NativeObject;
             }
             return obj;
         }
@@ -368,8 +363,7 @@ namespace Cyleno.Common.Interop
             {
                 if (m_sinks.ContainsKey(sinkType))
                 {
-                    ConnectionPoint point = m_sinks[sinkType];
-                    return point.SinkObject;
+                    return m_sinks[sinkType].SinkObject;
                 }
                 return null; 
             }
