@@ -117,12 +117,12 @@ namespace SyraVo
 		/// </summary>
 		public void Do()
 		{
-			if ((this._item is global::Cyleno.ESX.IO.ESXFileInfo))
+			if (this._item is global::Cyleno.ESX.IO.ESXFileInfo)
 			{
 				global::Cyleno.ESX.IO.ESXDirectoryInfo di = (this._item as global::Cyleno.ESX.IO.ESXFileInfo).GetDirectory();
 				foreach (global::Cyleno.ESX.IO.ESXFileSystemInfo fsi in di.GetFileSystemItems())
 				{
-					if ((fsi.Name == this._newName))
+					if (fsi.Name == this._newName)
 					{
 						// Throwing here aborts before Rename is called, so the existing item is
 						// left untouched.
@@ -132,12 +132,12 @@ namespace SyraVo
 			}
 			else
 			{
-				if ((this._item is global::Cyleno.ESX.IO.ESXDirectoryInfo))
+				if (this._item is global::Cyleno.ESX.IO.ESXDirectoryInfo)
 				{
 					global::Cyleno.ESX.IO.ESXDirectoryInfo di = (this._item as global::Cyleno.ESX.IO.ESXDirectoryInfo).GetParent();
 					foreach (global::Cyleno.ESX.IO.ESXFileSystemInfo fsi in di.GetFileSystemItems())
 					{
-						if ((fsi.Name == this._newName))
+						if (fsi.Name == this._newName)
 						{
 							throw new CommonTools.CommonException("A folder with the same name already exists");
 						}
@@ -257,14 +257,14 @@ namespace SyraVo
 		/// </summary>
 		public void Do()
 		{
-			if ((this._item is global::Cyleno.ESX.IO.ESXDirectoryInfo))
+			if (this._item is global::Cyleno.ESX.IO.ESXDirectoryInfo)
 			{
 				(this._item as global::Cyleno.ESX.IO.ESXDirectoryInfo).GetParent().DeleteSubItems(new string[] {
                     this._item.Name});
 			}
 			else
 			{
-				if ((this._item is global::Cyleno.ESX.IO.ESXFileInfo))
+				if (this._item is global::Cyleno.ESX.IO.ESXFileInfo)
 				{
 					(this._item as global::Cyleno.ESX.IO.ESXFileInfo).GetDirectory().DeleteSubItems(new string[] {
                         this._item.Name});
@@ -473,20 +473,18 @@ namespace SyraVo
 		public IFileSystemItem GetFileSystemItem(string name)
 		{
 			System.IO.FileSystemInfo[] fsInfos = this._directory.GetFileSystemInfos();
-			IFileSystemItem r = default(IFileSystemItem);
 			foreach (System.IO.FileSystemInfo fsInfo in fsInfos)
 			{
-				if ((fsInfo.Name == name))
+				if (fsInfo.Name == name)
 				{
-					if ((fsInfo is System.IO.DirectoryInfo))
+					if (fsInfo is System.IO.DirectoryInfo)
 					{
-						r = new CLocalFolderItem((fsInfo as System.IO.DirectoryInfo));
+						return new CLocalFolderItem(fsInfo as System.IO.DirectoryInfo);
 					}
 					else
 					{
-						r = new CLocalFileItem((fsInfo as System.IO.FileInfo));
+						return new CLocalFileItem(fsInfo as System.IO.FileInfo);
 					}
-					return r;
 				}
 			}
 			return null;
@@ -642,7 +640,7 @@ namespace SyraVo
 		/// </summary>
 		private void RaiseOnCancel()
 		{
-			if ((this._onCancel != null))
+			if (this._onCancel != null)
 			{
 				this._onCancel();
 			}
@@ -757,13 +755,11 @@ namespace SyraVo
 		private string GetVmxFile(IFileCommander commander, string dir)
 		{
 			System.Collections.Generic.List<FSItem> content = commander.GetContent(dir);
-			string r = default(string);
 			foreach (FSItem item in content)
 			{
 				if (item.Name.ToLower().EndsWith(".vmx"))
 				{
-					r = item.Name;
-					return r;
+					return item.Name;
 				}
 			}
 			return "";
@@ -779,7 +775,7 @@ namespace SyraVo
 			using (global::CylenoSoap.CSoapConnection conn = SSoapConnection.Create(host.GetSoapConnHost()))
 			{
 				global::CylenoSoap.CVm vm = global::CylenoSoap.CHierarchyHelper.FindVmByVmxScPath(conn.GetHierarchy().FoldersAndVms(), vmxPath);
-				if ((vm != null))
+				if (vm != null)
 				{
 					conn.UnregisterVM(vm.Ref);
 				}
@@ -795,13 +791,13 @@ namespace SyraVo
 		private void DeleteBackupFromDisk(DBManager.CDBBackup backup, IFileCommander fileCommander, bool isReplica)
 		{
 			DBManager.CDBBackup rollbackBackup = backup.FindRollback();
-			if ((rollbackBackup != null))
+			if (rollbackBackup != null)
 			{
 				this.DeleteBackupFromDisk(rollbackBackup, fileCommander, isReplica);
 			}
-			if ((!isReplica))
+			if (!isReplica)
 			{
-				if ((!backup.FileNameIsNull()))
+				if (!backup.FileNameIsNull())
 				{
 					fileCommander.DeleteFile(backup.FileNameFromObject);
 				}
@@ -888,12 +884,12 @@ namespace SyraVo
 					System.Collections.Generic.List<CVbkVm> vms = file.GetVMs();
 					// GetVMs swallows per-directory errors, so an unreadable file shows up here as
 					// an empty list.
-					if ((vms.Count == 0))
+					if (vms.Count == 0)
 					{
 						throw new CommonTools.CommonException("Unknown VBK format");
 					}
 					result.AddVMs(vms);
-					if ((DBManager.CDBBackup.Find(this._dbMan, bkpHost.Id, vbkFilePath) != null))
+					if (DBManager.CDBBackup.Find(this._dbMan, bkpHost.Id, vbkFilePath) != null)
 					{
 						throw new CommonTools.CommonException("Backup \"{0}\" already exists", new object[] {
                                 vbkFilePath});
@@ -903,7 +899,7 @@ namespace SyraVo
 					// catalogue and its job exists and is bound to this host and path; in every
 					// other case the record gets an empty job id and a fresh name derived from the
 					// VM's job name.
-					if ((DBManager.CDBBackup.Find(this._dbMan, vms[0].BackupId) == null))
+					if (DBManager.CDBBackup.Find(this._dbMan, vms[0].BackupId) == null)
 					{
 						DBManager.CDBJob jobObj = DBManager.CDBJob.Find(this._dbMan, vms[0].JobId);
 						if (((jobObj != null) 
@@ -955,7 +951,7 @@ namespace SyraVo
 								DBManager.CDBHost objHost = DBManager.CDBHost.Find(this._dbMan, restorePoint.HostName);
 								// Hosts named in the backup but unknown to the catalogue are
 								// created as VMware hosts.
-								if ((objHost == null))
+								if (objHost == null)
 								{
 									objHost = DBManager.CDBHost.Create(this._dbMan, restorePoint.HostName, "ha-host", DBManager.CDBHost.EType.EVmWare);
 								}
@@ -963,7 +959,7 @@ namespace SyraVo
 								obj.AddToBackup(backup, restorePoint.InsideDir, restorePoint.Corrupted, restorePoint.IsFull, restorePoint.CreationTime);
 								// Corrupted points are still recorded with their flag, but they
 								// are not counted and they mark the result as having errors.
-								if ((!restorePoint.Corrupted))
+								if (!restorePoint.Corrupted)
 								{
 									result.IncRestorePoint(vm);
 								}
@@ -973,7 +969,7 @@ namespace SyraVo
 									result.SetHasError();
 								}
 								restorePoint = restorePoint.GetPrevious();
-								if ((restorePoint != null))
+								if (restorePoint != null)
 								{
 									backup = DBManager.CDBBackup.Get(this._dbMan, bkpHost.Id, restorePoint.Vbk.Manager.FileCommander.CombinePath(restorePoint.Vbk.Manager.FileCommander.GetDir(vbkFilePath), restorePoint.Vbk.FileName));
 								}
@@ -1015,12 +1011,12 @@ namespace SyraVo
 			{
 				foreach (DBManager.MainDs.BackupsRow backup in this._dbMan.MainDS.Backups.Rows)
 				{
-					if ((backup.job_name == (name + suffix)))
+					if (backup.job_name == (name + suffix))
 					{
 						isExist = true;
 					}
 				}
-				if ((!isExist))
+				if (!isExist)
 				{
 					return (name + suffix);
 				}
@@ -1148,14 +1144,13 @@ namespace SyraVo
                     "VMXF"});
 			System.Predicate<string> pred = delegate(string ex)
 			{
-				if ((filename.ToUpper().EndsWith(ex.ToUpper())))
+				if (filename.ToUpper().EndsWith(ex.ToUpper()))
 				{
 					return true;
 				}
 				return false;
 			} ;
-			string result = ctrls.Find(pred);
-			return (!string.IsNullOrEmpty(result));
+			return !string.IsNullOrEmpty(ctrls.Find(pred));
 		}
 		
 		/// <summary>
@@ -1188,7 +1183,7 @@ namespace SyraVo
 						// becomes "/vmfs/volumes/b/disk.vmdk" in quotes. Lines giving any other
 						// part count are left alone.
 						string[] keyVal = rx2.Split(line);
-						if ((keyVal.Length == 3))
+						if (keyVal.Length == 3)
 						{
 							string fullDiskPath = keyVal[2].Trim(new char[] {
                                     '\"'});
@@ -1297,8 +1292,7 @@ namespace SyraVo
 		public System.DateTime GetDateFromFileName()
 		{
 			string[] parts = System.Text.RegularExpressions.Regex.Split(FileName, @"([0-9]{4})-([0-9]{2})-([0-9]{2})T([0-9]{2})([0-9]{2})([0-9]{2})");
-			System.DateTime result = new System.DateTime(int.Parse(parts[1]), int.Parse(parts[2]), int.Parse(parts[3]), int.Parse(parts[4]), int.Parse(parts[5]), int.Parse(parts[6]));
-			return result;
+			return new System.DateTime(int.Parse(parts[1]), int.Parse(parts[2]), int.Parse(parts[3]), int.Parse(parts[4]), int.Parse(parts[5]), int.Parse(parts[6]));
 		}
 		
 		public CVbkVm GetVm(string insideDir)

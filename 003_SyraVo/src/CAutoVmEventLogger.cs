@@ -12,9 +12,9 @@ namespace SyraVo
     {
         private CVmEventLogger _eventLogger;
 
-        public CAutoVmEventLogger(CVmEventLogger eventManager)
+        public CAutoVmEventLogger(CVmEventLogger eventLogger)
         {
-            _eventLogger = eventManager;
+            _eventLogger = eventLogger;
 
             try 
             {

@@ -27,7 +27,6 @@ namespace SyraVo
         #region IOperation Members
         public void Do()
         {
-            CSoapDatastore datastore = _item.Datastore;
             // Dispatches on the runtime type; an item that is neither a directory nor a file
             // throws NotImplementedException.
             if (_item is CSoapDatastoreDirectory)

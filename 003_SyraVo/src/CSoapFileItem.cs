@@ -16,11 +16,11 @@ namespace SyraVo
 		public readonly string Name;
 		public readonly bool IsDirectory;
 		public readonly long Size;
-		public FSItem(string name, bool dir, long s)
+		public FSItem(string name, bool isDirectory, long size)
 		{
 			this.Name = name;
-			this.IsDirectory = dir;
-			this.Size = s;
+			this.IsDirectory = isDirectory;
+			this.Size = size;
 		}
 	}
 

@@ -58,12 +58,12 @@ namespace SyraVo
 		public void DeleteItem()
 		{
 			string itemName = _file.Name;
-			int columIdx = itemName.IndexOf('\\');
-			if (columIdx >= 0)
+			int backslashIdx = itemName.IndexOf('\\');
+			if (backslashIdx >= 0)
 			{
 				// As for folders, only the first backslash is doubled, so "x\y.vmdk" becomes
 				// "x\\y.vmdk" before the directory deletes it.
-				itemName = itemName.Insert(columIdx + 1, @"\"); // amend to make SSH happy
+				itemName = itemName.Insert(backslashIdx + 1, @"\"); // amend to make SSH happy
 			}
 			_file.GetDirectory().DeleteSubItems(new string[] { itemName });
 		}

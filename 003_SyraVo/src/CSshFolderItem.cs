@@ -83,12 +83,12 @@ namespace SyraVo
 		public void DeleteItem() 
 		{
 			string itemName = _directory.Name;
-			int columIdx = itemName.IndexOf('\\');
-			if (columIdx >= 0)
+			int backslashIdx = itemName.IndexOf('\\');
+			if (backslashIdx >= 0)
 			{
 				// Only the first backslash is doubled: "a\b" becomes "a\\b", and the parent then
 				// deletes the entry by that name.
-				itemName = itemName.Insert(columIdx + 1, @"\"); // amend to make SSH happy
+				itemName = itemName.Insert(backslashIdx + 1, @"\"); // amend to make SSH happy
 			}
 			_directory.GetParent().DeleteSubItems(new string[] {itemName});
 		}

@@ -38,7 +38,7 @@ namespace SyraVo
 			string statusStr = string.Format("Restoring \"{0}\" to \"{1}\"", restoreFilesInfo.vmName, 
 				restoreFilesInfo.restoreHost.Name);
 
-			restoreFilesInfo.operationPogress.SetCaption(statusStr);
+			restoreFilesInfo.operationProgress.SetCaption(statusStr);
 
 			// GetVmxFile throws if the summary lists no .vmx or .vmtx file, so such a backup fails
 			// here before anything on the target is changed.
@@ -61,7 +61,7 @@ namespace SyraVo
 				CSoapDatastore datastore = soap.GetDatastore(restoreFilesInfo.storageRef, dc.Ref);
 
 				statusStr = statusStr + " ( " + datastore.BasePath + " )";
-				restoreFilesInfo.operationPogress.SetCaption(statusStr);
+				restoreFilesInfo.operationProgress.SetCaption(statusStr);
 				
                 CSoapPath dstFolderPath = datastore.GetRoot(restoreFilesInfo.restoreHost.Reference).Path;
 				
@@ -220,7 +220,7 @@ namespace SyraVo
 				// reach that folder.
 				if (null == existingVm)
 				{
-					restoreFilesInfo.operationPogress.SetStatus(string.Format("Registering machine \"{0}\"", 
+					restoreFilesInfo.operationProgress.SetStatus(string.Format("Registering machine \"{0}\"", 
 						restoreFilesInfo.vmName));
 
 					HostSystem host = (HostSystem)_hierarchy.HostsAndVms().GetChild(restoreFilesInfo.restoreHost.Reference,
@@ -237,7 +237,7 @@ namespace SyraVo
 				}
 				else // VM exists
 				{
-					restoreFilesInfo.operationPogress.SetStatus(string.Format("Reloading machine \"{0}\"", 
+					restoreFilesInfo.operationProgress.SetStatus(string.Format("Reloading machine \"{0}\"", 
 						restoreFilesInfo.vmName));
 					// Reload makes the VM read the config file the restore has just overwritten,
 					// and the rename applies the chosen name.
@@ -248,7 +248,7 @@ namespace SyraVo
 
 				if(restoreFilesInfo.isPowerOn)
 				{
-					restoreFilesInfo.operationPogress.SetStatus(string.Format("Powering on machine \"{0}\"", 
+					restoreFilesInfo.operationProgress.SetStatus(string.Format("Powering on machine \"{0}\"", 
 						restoreFilesInfo.vmName));
 					soap.SetVmCustomConfigOption(_vmRef, "uuid.action", "keep");
 					//UUID dialog appears when a vm is power on

@@ -32,7 +32,7 @@ namespace SyraVo
 			public string storageRef;
 			public string resourcePoolRef;
 			public bool isPowerOn;
-			public IOperationProgressView operationPogress;
+			public IOperationProgressView operationProgress;
 
 			public BackupSummary.FilesRow[] filesInBackupToRestore;
 			public string targetDir;

@@ -47,12 +47,12 @@ namespace SyraVo
 				foreach (BackupSummary.FilesRow fileRow in restoreFilesInfo.filesInBackupToRestore)
 				{
 					string targetFile = fileComm.CombinePath(restoreFilesInfo.targetDir, fileRow.filename);
-					restoreFilesInfo.operationPogress.SetStatus(string.Format("Restoring file \"{0}\"", fileRow.filename));
+					restoreFilesInfo.operationProgress.SetStatus(string.Format("Restoring file \"{0}\"", fileRow.filename));
 					LogFile.AppendToLog(1, "Restoring file \"{0}\" to \"{1}\"", fileRow.filename, targetFile);
 					restoreFilesInfo.restoredFiles.Add(targetFile);
 					client.RestoreLocalFile(restoreFilesInfo.OIB.filename, restoreFilesInfo.folderInsideBackup, fileRow.filename,
 						fileComm.LinkToAgentPath(targetFile), "365");
-					restoreFilesInfo.operationPogress.SetProgress(++restored * 100 / restoreFilesInfo.filesInBackupToRestore.Length);
+					restoreFilesInfo.operationProgress.SetProgress(++restored * 100 / restoreFilesInfo.filesInBackupToRestore.Length);
 				}
 			}
 		}

@@ -68,7 +68,7 @@ namespace Tests.SyraVo
         {
             new RestoreFullVM().Restore(new RestoreVMFiles.RestoreFilesInfo { vmName = vm, backupHost = backupHost,
                 OIB = new RestoreVMFiles.ObjectInBackup { filename = Vbk }, folderInsideBackup = vm, restoreHost = target,
-                storageRef = "ds1", isPowerOn = powerOn, operationPogress = NullOperationProgressView.Instance },
+                storageRef = "ds1", isPowerOn = powerOn, operationProgress = NullOperationProgressView.Instance },
                 new RestoreFactory.RestoreItem());
         }
 

@@ -288,14 +288,14 @@ namespace Cyleno.Backup
                 cur = cur.Date;
                 for (int h = hour; h < 24; h++)
                     if (0 == schedule.GetIdOfCell(h, (DayOfWeek)day))
-                        return cur.AddHours((double)h);
+                        return cur.AddHours(h);
 
                 for (int d=1; d<7; d++)
                     for (int h = 0; h < 24; h++)
                     {
                         int day_i = (day + d) % 7;
                         if (0 == schedule.GetIdOfCell(h, (DayOfWeek)day_i))
-                            return cur.AddDays((double)d).AddHours((double)h);
+                            return cur.AddDays(d).AddHours(h);
                     }
             }
             return nextRun;
