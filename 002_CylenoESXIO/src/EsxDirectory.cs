@@ -48,8 +48,7 @@ namespace Cyleno.ESX.IO
         {
             // The created remote directory is wrapped directly, so callers get a usable
             // IDirectoryInfo for it at once.
-            ESXDirectoryInfo di = this.RefESXDirectoryInfo.CreateSubdirectory(parName);
-            return new EsxDirectory(di);
+            return new EsxDirectory(this.RefESXDirectoryInfo.CreateSubdirectory(parName));
         }
 
         public CSshConnection Connection

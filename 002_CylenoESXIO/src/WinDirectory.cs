@@ -53,8 +53,7 @@ namespace Cyleno.ESX.IO
         /// </summary>
         public IDirectoryInfo CreateSubdirectory(string parName)
         {
-            DirectoryInfo di = this.RefDirectoryInfo.CreateSubdirectory(parName);
-            return new WinDirectory(di);
+            return new WinDirectory(this.RefDirectoryInfo.CreateSubdirectory(parName));
         }
 
         public CSshConnection Connection
