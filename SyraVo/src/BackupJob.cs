@@ -148,7 +148,7 @@ namespace SyraVo
 			// back into forward slashes for the host path; for example FullName
 			// "/vmfs/volumes/ds1/vm/a.vmx" with new name "b.vmx" gives "\vmfs\volumes\ds1\vm",
 			// then "/vmfs/volumes/ds1/vm/b.vmx".
-			this._item.Rename((System.IO.Path.GetDirectoryName(this._item.FullName).Replace('\\', '/') + ("/" + this._newName)));
+			this._item.Rename(System.IO.Path.GetDirectoryName(this._item.FullName).Replace('\\', '/') + "/" + this._newName);
 		}
 		
 		public void Cancel()
@@ -427,7 +427,7 @@ namespace SyraVo
 		/// </summary>
 		public string CombinePath(string name)
 		{
-			return (this._directory.FullName + ("\\" + name));
+			return this._directory.FullName + "\\" + name;
 		}
 		
 		public long GetSize()
@@ -902,8 +902,7 @@ namespace SyraVo
 					if (DBManager.CDBBackup.Find(this._dbMan, vms[0].BackupId) == null)
 					{
 						DBManager.CDBJob jobObj = DBManager.CDBJob.Find(this._dbMan, vms[0].JobId);
-						if (((jobObj != null) 
-									&& jobObj.IsBindToBackup(bkpHost.Id, vbkFilePath)))
+						if (jobObj != null && jobObj.IsBindToBackup(bkpHost.Id, vbkFilePath))
                         {
 							bkp = DBManager.CDBBackup.Create(this._dbMan, bkpHost.Id, vbkFilePath, this.GetMaxDate(vms), null, vms[0].JobId, jobObj.Name, 0, file.GetVersion());
 						}
@@ -911,12 +910,12 @@ namespace SyraVo
 						{
 							// Name example: with "Daily_imported" and "Daily_imported1" already
 							// present, GenerateName yields "Daily_imported2".
-							bkp = DBManager.CDBBackup.Create(this._dbMan, bkpHost.Id, vbkFilePath, this.GetMaxDate(vms), null, System.Guid.Empty, this.GenerateName((vms[0].JobName + "_imported")), 0, file.GetVersion());
+							bkp = DBManager.CDBBackup.Create(this._dbMan, bkpHost.Id, vbkFilePath, this.GetMaxDate(vms), null, System.Guid.Empty, this.GenerateName(vms[0].JobName + "_imported"), 0, file.GetVersion());
 						}
 					}
 					else
 					{
-						bkp = DBManager.CDBBackup.Create(this._dbMan, bkpHost.Id, vbkFilePath, this.GetMaxDate(vms), null, System.Guid.Empty, this.GenerateName((vms[0].JobName + "_imported")), 0, file.GetVersion());
+						bkp = DBManager.CDBBackup.Create(this._dbMan, bkpHost.Id, vbkFilePath, this.GetMaxDate(vms), null, System.Guid.Empty, this.GenerateName(vms[0].JobName + "_imported"), 0, file.GetVersion());
 					}
 					SetStats(file, bkp);
 					// Each rollback file becomes a rollback of the previous record, since bkp is
@@ -944,7 +943,7 @@ namespace SyraVo
 							// object row per point; each earlier point is attached to the record
 							// whose path is the original file's directory combined with that
 							// point's file name, so earlier points must sit in the same directory.
-							while ((restorePoint != null))
+							while (restorePoint != null)
 							{
 								CommonTools.LogFile.AppendToLog(1, "Adding restore point for VM \"{0}\"", new object[] {
                                         vm.Name});
@@ -1011,14 +1010,14 @@ namespace SyraVo
 			{
 				foreach (DBManager.MainDs.BackupsRow backup in this._dbMan.MainDS.Backups.Rows)
 				{
-					if (backup.job_name == (name + suffix))
+					if (backup.job_name == name + suffix)
 					{
 						isExist = true;
 					}
 				}
 				if (!isExist)
 				{
-					return (name + suffix);
+					return name + suffix;
 				}
 				suffix = suffixCounter.ToString();
 				suffixCounter++;
@@ -1051,8 +1050,7 @@ namespace SyraVo
 		{
 			foreach (CVbkVm vbkVM in vbkVMs)
 			{
-				this._vmRestorePointsCount.Add(((vbkVM.HostName + "/") 
-								+ (vbkVM.Name + ("/" + vbkVM.ObjectId))), 0);
+				this._vmRestorePointsCount.Add(vbkVM.HostName + "/" + vbkVM.Name + "/" + vbkVM.ObjectId, 0);
 			}
 		}
 		
@@ -1063,9 +1061,8 @@ namespace SyraVo
 		public void IncRestorePoint(CVbkVm vm)
 		{
 			string key;
-			key = ((vm.HostName + "/") 
-						+ (vm.Name + ("/" + vm.ObjectId)));
-			this._vmRestorePointsCount[key] = (this._vmRestorePointsCount[key] + 1);
+			key = vm.HostName + "/" + vm.Name + "/" + vm.ObjectId;
+			this._vmRestorePointsCount[key] = this._vmRestorePointsCount[key] + 1;
 		}
 		
 		public void SetHasError()
@@ -1190,7 +1187,7 @@ namespace SyraVo
 							string diskFileName = System.IO.Path.GetFileName(fullDiskPath);
 							// Replace works on the whole text, so every occurrence of that value
 							// changes, not only this line.
-							file = file.Replace(keyVal[2], ("\"" + (dataStorePath + (diskFileName + "\""))));
+							file = file.Replace(keyVal[2], "\"" + dataStorePath + diskFileName + "\"");
 						}
 					}
 				}

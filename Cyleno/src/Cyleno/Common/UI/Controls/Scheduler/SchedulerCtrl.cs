@@ -266,7 +266,7 @@ namespace Cyleno.Common.UI.Controls.Scheduler
       internal DayOfWeek GetDayByNumber(int num)
       {
          // Adds the offset and wraps with modulo 7; with offset 1, row 6 gives 7 % 7 = 0, Sunday.
-         return (DayOfWeek)((m_curFirstDayIndex + num) % 7);
+         return (DayOfWeek)((m_curFirstDayIndex + num) % CellCountByVert);
       }
 
       internal DayOfWeek[] GetDaysByNumber(int numFirst, int length)
