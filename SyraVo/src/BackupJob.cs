@@ -16,6 +16,7 @@ using DBManager;
 using CommonTools;
 using AgentProvider;
 using CylenoSoap;
+using Cyleno.ESX.IO;
 
 namespace SyraVo
 {
@@ -92,7 +93,7 @@ namespace SyraVo
 	internal class CSshRenameOperation : IOperation
 	{
 		
-		private global::Cyleno.ESX.IO.ESXFileSystemInfo _item;
+		private ESXFileSystemInfo _item;
 		
 		private string _newName;
 		
@@ -104,7 +105,7 @@ namespace SyraVo
 		
 		private CheckParentHandler _checkParentEvent;
 		
-		public CSshRenameOperation(global::Cyleno.ESX.IO.ESXFileSystemInfo item, string newName)
+		public CSshRenameOperation(ESXFileSystemInfo item, string newName)
 		{
 			this._item = item;
 			this._newName = newName;
@@ -117,10 +118,10 @@ namespace SyraVo
 		/// </summary>
 		public void Do()
 		{
-			if (this._item is global::Cyleno.ESX.IO.ESXFileInfo)
+			if (this._item is ESXFileInfo)
 			{
-				global::Cyleno.ESX.IO.ESXDirectoryInfo di = (this._item as global::Cyleno.ESX.IO.ESXFileInfo).GetDirectory();
-				foreach (global::Cyleno.ESX.IO.ESXFileSystemInfo fsi in di.GetFileSystemItems())
+				ESXDirectoryInfo di = (this._item as ESXFileInfo).GetDirectory();
+				foreach (ESXFileSystemInfo fsi in di.GetFileSystemItems())
 				{
 					if (fsi.Name == this._newName)
 					{
@@ -132,10 +133,10 @@ namespace SyraVo
 			}
 			else
 			{
-				if (this._item is global::Cyleno.ESX.IO.ESXDirectoryInfo)
+				if (this._item is ESXDirectoryInfo)
 				{
-					global::Cyleno.ESX.IO.ESXDirectoryInfo di = (this._item as global::Cyleno.ESX.IO.ESXDirectoryInfo).GetParent();
-					foreach (global::Cyleno.ESX.IO.ESXFileSystemInfo fsi in di.GetFileSystemItems())
+					ESXDirectoryInfo di = (this._item as ESXDirectoryInfo).GetParent();
+					foreach (ESXFileSystemInfo fsi in di.GetFileSystemItems())
 					{
 						if (fsi.Name == this._newName)
 						{
@@ -236,7 +237,7 @@ namespace SyraVo
 	internal class CSshDeleteOperation : IOperation
 	{
 		
-		private global::Cyleno.ESX.IO.ESXFileSystemInfo _item;
+		private ESXFileSystemInfo _item;
 		
 		private ConfirmationHandler _confirmationEvent;
 		
@@ -246,7 +247,7 @@ namespace SyraVo
 		
 		private CheckParentHandler _checkParentEvent;
 
-		public CSshDeleteOperation(global::Cyleno.ESX.IO.ESXFileSystemInfo item)
+		public CSshDeleteOperation(ESXFileSystemInfo item)
 		{
 			this._item = item;
 		}
@@ -257,16 +258,16 @@ namespace SyraVo
 		/// </summary>
 		public void Do()
 		{
-			if (this._item is global::Cyleno.ESX.IO.ESXDirectoryInfo)
+			if (this._item is ESXDirectoryInfo)
 			{
-				(this._item as global::Cyleno.ESX.IO.ESXDirectoryInfo).GetParent().DeleteSubItems(new string[] {
+				(this._item as ESXDirectoryInfo).GetParent().DeleteSubItems(new string[] {
                     this._item.Name});
 			}
 			else
 			{
-				if (this._item is global::Cyleno.ESX.IO.ESXFileInfo)
+				if (this._item is ESXFileInfo)
 				{
-					(this._item as global::Cyleno.ESX.IO.ESXFileInfo).GetDirectory().DeleteSubItems(new string[] {
+					(this._item as ESXFileInfo).GetDirectory().DeleteSubItems(new string[] {
                         this._item.Name});
 				}
 			}
@@ -772,9 +773,9 @@ namespace SyraVo
 		/// </summary>
 		private void UnregisterVM(DBManager.CDBHost host, string vmxPath)
 		{
-			using (global::CylenoSoap.CSoapConnection conn = SSoapConnection.Create(host.GetSoapConnHost()))
+			using (CSoapConnection conn = SSoapConnection.Create(host.GetSoapConnHost()))
 			{
-				global::CylenoSoap.CVm vm = global::CylenoSoap.CHierarchyHelper.FindVmByVmxScPath(conn.GetHierarchy().FoldersAndVms(), vmxPath);
+				CVm vm = CHierarchyHelper.FindVmByVmxScPath(conn.GetHierarchy().FoldersAndVms(), vmxPath);
 				if (vm != null)
 				{
 					conn.UnregisterVM(vm.Ref);
